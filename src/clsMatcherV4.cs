@@ -253,7 +253,7 @@ namespace libsarvmono
       double hashsim = 0, redsim = 0, bluesim = 0, greensim = 0;
       for (int x = 0; x < lstP.Count; x++)
       {
-        hashsim = clsFP.Similarity(Central.Hash, lstP[x].Hash);
+        hashsim = clsHashColor.Similarity(Central.Hash, lstP[x].Hash);
         // Colour similarity is the channel difference as a percentage of 255. For example, 200
         // against 149 gives 100 - 5100/255 = 80. Whether the division is integer depends on the
         // type of Red, which decides if fractions are kept.
@@ -336,7 +336,7 @@ namespace libsarvmono
       }
       for (int i = 0; i < lstPAux.Count; i++)
       {
-        hashsim = clsFP.Similarity(lstV[i + 29].Hash, lstPAux[i].Hash);
+        hashsim = clsHashColor.Similarity(lstV[i + 29].Hash, lstPAux[i].Hash);
         redsim = 100 - (Math.Abs(lstV[i + 29].Red - lstPAux[i].Red) * 100) / 255;
         bluesim = 100 - (Math.Abs(lstV[i + 29].Blue - lstPAux[i].Blue) * 100) / 255;
         greensim = 100 - (Math.Abs(lstV[i + 29].Green - lstPAux[i].Green) * 100) / 255;

@@ -73,7 +73,7 @@ namespace libsarvmono
         }
         public static List<int> get_ListaVersionesBuscarTotal(string IDRegistro)
         {
-            string Url = "http://matcher.example/DatosParaMatcher/get_PendientesAProcesar?IDRegistro=" + IDRegistro;
+            string Url = clsVariables.strServidorMatcher + "/DatosParaMatcher/get_PendientesAProcesar?IDRegistro=" + IDRegistro;
 
             string strListaVersiones = clsUtilidades.DownloadString(Url);
 

@@ -112,7 +112,7 @@ namespace libsarvmono
            
             using (System.Net.WebClient client = new System.Net.WebClient())
             {           
-                string paramsP = "https://storage.example/config/param_llaves.txt";     
+                string paramsP = clsVariables.strServidorLlaves + "/config/param_llaves.txt";     
                 // The existing file is deleted first, so if DownloadFile then fails, no parameter
                 // file is left behind.
                 if (File.Exists(clsVariables.strArchivoParametros))

@@ -50,6 +50,12 @@ namespace libsarvmono
         public static string strArchivoParametros;
         public static string strArchivoPaso1220;
         public static string strArchivoJava1230;
+        /// <summary>
+        /// The matcher's data server and the storage server: SARV_SERVIDOR_MATCHER and
+        /// SARV_SERVIDOR_LLAVES point them elsewhere, with no slash at the end.
+        /// </summary>
+        public static string strServidorMatcher = Environment.GetEnvironmentVariable("SARV_SERVIDOR_MATCHER") ?? "http://matcher.example";
+        public static string strServidorLlaves = Environment.GetEnvironmentVariable("SARV_SERVIDOR_LLAVES") ?? "https://storage.example";
      
 
         public clsVariables()
@@ -147,7 +153,7 @@ namespace libsarvmono
                 System.Console.WriteLine("Descargando Archivo de Llaves...");
                 using (WebClient client = new WebClient())
                 {
-                    string url = "https://storage.example/config/param_llaves.txt";
+                    string url = strServidorLlaves + "/config/param_llaves.txt";
                     client.DownloadFile(url, paramsP);   
                 }
                
