@@ -20,7 +20,7 @@ namespace libsarvmono
         public List<clsMonitoreo> AnalisisInicial;
         public List<clsItemI> AnalisisMedio;
         public List<clsMonitoreo> AnalisisFinal;
-        public List<clsMonitoreo> lstMonitoreo;
+        public List<clsMonitoreo> lstMonitoreo = new List<clsMonitoreo>();
         private List<clsHashColor> lstP;
         private List<clsHashColor> lstV;
         private UInt64 IDRegistro;

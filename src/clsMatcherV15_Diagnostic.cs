@@ -765,14 +765,12 @@ namespace libsarvmono
             List<clsHashColor> lstPx = lstP.Where(o => o.ID == Cuadrante).ToList();
             List<clsHashColor> lstVx = lstV.Where(o => o.ID == Cuadrante).ToList();
             int cuentaV = lstVx.Count;
-            // The cut list is taken from the full lstV, not from the quadrant-filtered lstVx.
-            List<clsHashColor> lstVCortada = lstV.Skip(FrameInicialV).Take(cuentaV - 30).ToList();
-            // The dictionary is built from all of lstP while lstPx is passed alongside. Lookups in
-            // get_GrupoALL_U use this dictionary.
+            List<clsHashColor> lstVCortada = lstVx.Skip(FrameInicialV).Take(cuentaV - 30).ToList();
+            // Lookups in get_GrupoALL_U use this dictionary, built from the quadrant's lstPx.
             Dictionary<int, clsHashColor> dicP = new Dictionary<int, clsHashColor>();
-            for (int i = 0; i < lstP.Count; i++)
+            for (int i = 0; i < lstPx.Count; i++)
             {
-                dicP.Add(i, lstP[i]);
+                dicP.Add(i, lstPx[i]);
             }
 
             clsTuple3 oTuple = get_GroupEvaluation_U(FramePropuestaP, SimilitudG, dicP, lstPx, lstVx, FrameInicialV, lstVCortada);
@@ -854,7 +852,7 @@ namespace libsarvmono
             {
                 for (int i = 1; i < cuenta; i++)
                 {
-                    if (Math.Abs(Convert.ToDouble(lista[i].IDentificador - lista[i - 1].IDentificador)) < Duracion * 30)// si la distancia entre los dos es la de la duracion
+                    if (Math.Abs(Convert.ToDouble(lista[i].IDentificador) - Convert.ToDouble(lista[i - 1].IDentificador)) < Duracion * 30)// si la distancia entre los dos es la de la duracion
                     {
                         //Repetidux
                         if (lista[i].Similitud > lista[i - 1].Similitud)// El actual es mejor
