@@ -22,7 +22,7 @@ namespace libsarvmono
         {
             try
             {
-                string strDirGeneral = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "SERVER_SARV_MONO").ToString();
+                string strDirGeneral = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "SERVER_SARV_MONO").ToString();
                 string strDirLogs = Path.Combine(strDirGeneral, "Logs").ToString();
                 ArchivoLog = Path.Combine(strDirLogs, "Log-" + paso + ".txt");
                 if (File.Exists(ArchivoLog))

@@ -15,7 +15,7 @@ namespace libsarvmono
         /// Settings for this machine as JSON. Set writes the file and Get reads it; both use this
         /// path.
         /// </summary>
-        public static string ArchivoParamGenerales = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "param_generales_computadora1.txt").ToString();
+        public static string ArchivoParamGenerales = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "param_generales_computadora1.txt").ToString();
         public string OS { get; set; }
         public string IDComputadora { get; set; }
         /// <summary>
@@ -74,12 +74,11 @@ namespace libsarvmono
             //Primero el tipo de computadora 
             string strValor = Console.ReadLine();
             int intValor = 0;
-            // On bad input a new Set runs recursively, but its result is discarded. This call then
-            // goes on with intValor 0, and the recursive run also writes the file.
+            // On bad input Set starts over from the first question and its result is returned.
             if (!Int32.TryParse(strValor, out intValor))
             {
                 Console.WriteLine("Su opcion no es permitida!!");
-                libsarvmono.clsParametrosComputadora.Set();
+                return libsarvmono.clsParametrosComputadora.Set();
 
             }
             p.TipoComputadora = intValor;
@@ -94,7 +93,7 @@ namespace libsarvmono
             if (!Int32.TryParse(strValor, out intValor))
             {
                 Console.WriteLine("Su opcion no es permitida!!");
-                libsarvmono.clsParametrosComputadora.Set();
+                return libsarvmono.clsParametrosComputadora.Set();
 
             }
             p.IDPais = intValor;
@@ -110,7 +109,7 @@ namespace libsarvmono
                 if (!Int32.TryParse(strValor, out intValor))
                 {
                     Console.WriteLine("Su opcion no es permitida!!");
-                    libsarvmono.clsParametrosComputadora.Set();
+                    return libsarvmono.clsParametrosComputadora.Set();
 
                 }
                 p.DiasMPG = intValor;
@@ -121,7 +120,7 @@ namespace libsarvmono
                 if (!Int32.TryParse(strValor, out intValor))
                 {
                     Console.WriteLine("Su opcion no es permitida!!");
-                    libsarvmono.clsParametrosComputadora.Set();
+                    return libsarvmono.clsParametrosComputadora.Set();
 
                 }
                 p.DiasMP4 = intValor;
@@ -132,7 +131,7 @@ namespace libsarvmono
                 if (!Directory.Exists(strValor))
                 {
                     Console.WriteLine("Su opcion no es permitida!!");
-                    libsarvmono.clsParametrosComputadora.Set();
+                    return libsarvmono.clsParametrosComputadora.Set();
 
                 }
                 p.DirGrabacion = strValor;
@@ -142,7 +141,7 @@ namespace libsarvmono
                 if (!Directory.Exists(strValor))
                 {
                     Console.WriteLine("Su opcion no es permitida!!");
-                    libsarvmono.clsParametrosComputadora.Set();
+                    return libsarvmono.clsParametrosComputadora.Set();
 
                 }
                 p.DirMPG_1 = strValor;
@@ -165,7 +164,7 @@ namespace libsarvmono
                 if (!Directory.Exists(strValor))
                 {
                     Console.WriteLine("Su opcion no es permitida!!");
-                    libsarvmono.clsParametrosComputadora.Set();
+                    return libsarvmono.clsParametrosComputadora.Set();
 
                 }
                 p.DirMP4_1 = strValor;
@@ -185,9 +184,9 @@ namespace libsarvmono
                 Console.WriteLine("Coloque los IDMedios ( IDMedio de Lanrabex ) que se grabaran en esta computadora, la configuracion de las grabaciones es en otro paso.");
                 Console.WriteLine("Coloque los IDMedios separados por comas ',' . Por ejemplo :  15,16,21");
                 strValor= Console.ReadLine();
-                // "15,16,21" gives [15,16,21]. Blank entries such as a trailing comma fail
-                // TryParse and are added as 0 after the retry call. Entries are appended to any
-                // list loaded from the file, so repeating setup can duplicate them.
+                // "15,16,21" gives [15,16,21]. A blank entry such as a trailing comma fails
+                // TryParse, and Set starts over. Entries are appended to any list loaded from the
+                // file, so repeating setup can duplicate them.
                 string[] arrMedios = strValor.Split(',');
                 foreach (string s in arrMedios) 
                 {
@@ -195,7 +194,7 @@ namespace libsarvmono
                     if (!Int32.TryParse(s, out intValor))
                     {
                         Console.WriteLine("Su opcion no es permitida!!");
-                        libsarvmono.clsParametrosComputadora.Set();
+                        return libsarvmono.clsParametrosComputadora.Set();
 
                     }
                     p.lista_medios.Add(intValor);
@@ -206,16 +205,14 @@ namespace libsarvmono
             if (p.TipoComputadora == 2)
             {
                 Console.WriteLine("Cual es el IDComputadora de la computadora maestra ( Padre ) ?");
-                // Both prompts in role 2 store into IDComputadora_Reproceso, so the second answer
-                // overwrites the parent ID. IDComputadora_Parent and IP_Parent are never set here.
-                p.IDComputadora_Reproceso = Console.ReadLine();
+                p.IDComputadora_Parent = Console.ReadLine();
                 Console.WriteLine("Segun el tamano de su disco duro,cuantos dias debe guardar los MPG? (Ideal 2 )");
                 strValor = Console.ReadLine();
                 intValor = 0;
                 if (!Int32.TryParse(strValor, out intValor))
                 {
                     Console.WriteLine("Su opcion no es permitida!!");
-                    libsarvmono.clsParametrosComputadora.Set();
+                    return libsarvmono.clsParametrosComputadora.Set();
 
                 }
                 p.DiasMPG = intValor;
@@ -226,7 +223,7 @@ namespace libsarvmono
                 if (!Int32.TryParse(strValor, out intValor))
                 {
                     Console.WriteLine("Su opcion no es permitida!!");
-                    libsarvmono.clsParametrosComputadora.Set();
+                    return libsarvmono.clsParametrosComputadora.Set();
 
                 }
                 p.DiasMP4 = intValor;
@@ -240,7 +237,7 @@ namespace libsarvmono
             if (p.TipoComputadora == 3)
             {
                 Console.WriteLine("Cual es el IDComputadora de la computadora maestra ( Padre ) ?");
-                p.IDComputadora_Reproceso = Console.ReadLine();
+                p.IDComputadora_Parent = Console.ReadLine();
                 Console.WriteLine("Cuantos dias atras debe la maquina buscar por publicidad?");
                 // Convert.ToInt32 throws on non-numeric input, unlike the TryParse prompts above.
                 p.DiasAnteriores = Convert.ToInt32(Console.ReadLine());

@@ -11,11 +11,11 @@ namespace libsarvmono
     public class clsParametrosGenerales
     {
         /// <summary>
-        /// Lives directly in the Personal folder, not under SERVER_SARV_MONO.
+        /// Lives directly in the home folder, not under SERVER_SARV_MONO.
         /// clsParametrosComputadora uses a different file name, so the two settings sets never
         /// overwrite each other.
         /// </summary>
-        public static string ArchivoParamGenerales = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "param_generales.txt").ToString();
+        public static string ArchivoParamGenerales = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "param_generales.txt").ToString();
         public string IDComputadora { get; set; }
         public int IDPais { get; set; }
         public string TipoServer { get; set; }

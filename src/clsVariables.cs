@@ -64,13 +64,13 @@ namespace libsarvmono
         }
 
         /// <summary>
-        /// Builds every working path under the user's Personal folder, picks the tool folder for
+        /// Builds every working path under the user's home folder, picks the tool folder for
         /// the operating system and then creates the folders. Paths must be set before the
         /// CreateDirectory calls, because those calls read them.
         /// </summary>
         public static void Start()
         {
-            strDirGeneral = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "SERVER_SARV_MONO").ToString();
+            strDirGeneral = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "SERVER_SARV_MONO").ToString();
             strDirGrabacion = Path.Combine(strDirGeneral, "VideosBase").ToString();
             strArchivoParametros = Path.Combine(strDirGeneral, "parametros_sarv_java.txt").ToString();
             strDirProcesados = Path.Combine(strDirGrabacion, "MPG").ToString();
@@ -142,7 +142,7 @@ namespace libsarvmono
             clsUtilidades.CreateDirectory(strDirVersionesMPG);
             clsUtilidades.CreateDirectory(strDirYaCargadasP90);
             clsUtilidades.CreateDirectory(strDirYaCargadasHuellasP);
-            // The software folder is outside the Personal tree and is created as well. On Linux
+            // The software folder is outside the home tree and is created as well. On Linux
             // this needs write access to /home/sarv.
             clsUtilidades.CreateDirectory(strDirSoftware);
 
