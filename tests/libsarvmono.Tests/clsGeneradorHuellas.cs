@@ -51,10 +51,13 @@ namespace libsarvmono.Tests
         }
 
         /// <summary>
-        /// Copies the version over the recording so that its first frame stands at FrameInicio.
+        /// A recording of Frames frames with a version of FramesVersion frames copied over it so
+        /// that the version's first frame stands at FrameInicio.
         /// </summary>
-        public static void Insertar(List<clsHashColor> Grabacion, List<clsHashColor> Version, int FrameInicio)
+        public static List<clsHashColor> GenerarConVersion(Random r, int Frames, int FramesVersion, int FrameInicio, out List<clsHashColor> Version)
         {
+            List<clsHashColor> Grabacion = Generar(r, Frames);
+            Version = Generar(r, FramesVersion);
             foreach (clsHashColor v in Version)
             {
                 clsHashColor g = Grabacion[(FrameInicio + v.IDFrame - 2) * Regiones.Length + Array.IndexOf(Regiones, v.ID)];
@@ -63,6 +66,7 @@ namespace libsarvmono.Tests
                 g.Blue = v.Blue;
                 g.Green = v.Green;
             }
+            return Grabacion;
         }
 
         public static string ATexto(List<clsHashColor> lst)

@@ -11,10 +11,8 @@ namespace libsarvmono.Tests
         [Fact]
         public void Compare_DaUnaFilaPorLaVersionQueSalioYNadaPorLaQueNoTieneArchivo()
         {
-            Random r = new Random(11);
-            List<clsHashColor> grabacion = clsGeneradorHuellas.Generar(r, 6000);
-            List<clsHashColor> version = clsGeneradorHuellas.Generar(r, 600);
-            clsGeneradorHuellas.Insertar(grabacion, version, 2500);
+            List<clsHashColor> version;
+            List<clsHashColor> grabacion = clsGeneradorHuellas.GenerarConVersion(new Random(11), 6000, 600, 2500, out version);
             string Dir = clsEntornoPrueba.NuevoDirectorio("compare");
             string DirVersiones = Path.Combine(Dir, "Huellas_Versiones");
             Directory.CreateDirectory(Path.Combine(DirVersiones, "3"));
@@ -62,10 +60,8 @@ namespace libsarvmono.Tests
         [Fact]
         public void MatcherV15_Diagnostic_EncuentraLaMismaFilaQueV15()
         {
-            Random r = new Random(2);
-            List<clsHashColor> grabacion = clsGeneradorHuellas.Generar(r, 3000);
-            List<clsHashColor> version = clsGeneradorHuellas.Generar(r, 450);
-            clsGeneradorHuellas.Insertar(grabacion, version, 1200);
+            List<clsHashColor> version;
+            List<clsHashColor> grabacion = clsGeneradorHuellas.GenerarConVersion(new Random(2), 3000, 450, 1200, out version);
             clsMatcherV15 v15 = new clsMatcherV15(5002, 80, 80, 75);
             v15.SetHuellasProgramacion(grabacion);
             v15.SetHuellasVersion(702, version);
@@ -87,10 +83,8 @@ namespace libsarvmono.Tests
         [Fact]
         public void MatcherV4_EncuentraLaSalidaEnCadaCuadrantePedido()
         {
-            Random r = new Random(2);
-            List<clsHashColor> grabacion = clsGeneradorHuellas.Generar(r, 3000);
-            List<clsHashColor> version = clsGeneradorHuellas.Generar(r, 450);
-            clsGeneradorHuellas.Insertar(grabacion, version, 1200);
+            List<clsHashColor> version;
+            List<clsHashColor> grabacion = clsGeneradorHuellas.GenerarConVersion(new Random(2), 3000, 450, 1200, out version);
             clsMatcherV4 v4 = new clsMatcherV4(grabacion, version, 5002, new List<int> { 5, 1, 99 }, 702, 450);
 
             foreach (List<clsMonitoreo> lst in new[] { v4.get_Monitoreo(), v4.get_Monitoreo_Old() })
