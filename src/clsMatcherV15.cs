@@ -119,9 +119,8 @@ namespace libsarvmono
                 {
                     // Programme frame minus version sample frame: the programme frame where the
                     // spot's start would line up. Hits from different sample frames that agree
-                    // share this value. Convert.ToUInt64 throws OverflowException if the
-                    // difference is negative.
-                    o.IDentificador = Convert.ToUInt64(o.IDFrame - Frame_iv);
+                    // share this value. A spot that started before the recording lines up at 0.
+                    o.IDentificador = Convert.ToUInt64(Math.Max(0, o.IDFrame - Frame_iv));
                     o.FrameVI = Frame_iv;
                     o.Duracion = Duracion;
                     lst.Add(o);
@@ -189,9 +188,9 @@ namespace libsarvmono
 
             foreach (int ID in lstIDInicialCounts)
             {
-                // Ascending order by average similarity, so dato is the lowest-scoring group for
+                // Descending order by average similarity, so dato is the best-scoring group for
                 // this aligned start.
-                List<clsItemI> listaitems = lstInicial2.Where(o => (o.Item7 == ID)).OrderBy(o => o.Item3).ToList();
+                List<clsItemI> listaitems = lstInicial2.Where(o => (o.Item7 == ID)).OrderByDescending(o => o.Item3).ToList();
                 if (listaitems.Count == 0)
                 {
                     continue;
@@ -237,16 +236,15 @@ namespace libsarvmono
                 this.AnalisisFinal.Add(o);
             }
 
-            lstfinal = get_SimplificadoFromDuplicados(lstfinal);
+            lstfinal = get_SimplificadoFromDuplicados(lstfinal.OrderBy(o => o.IDentificador).ToList());
 
             foreach (clsMonitoreo p in lstfinal)
             {
                 // AnalisisSegundos ends with ';', so Split yields an empty last element. That
-                // element is skipped for scoring but still counted in segundos. Example:
-                // "0:90;1:70;" gives 3 elements; with SimilitudG 80 the result is 1 * 100 / 3 =
-                // 33.33.
+                // element is skipped and not counted in segundos. Example: "0:90;1:70;" gives 2
+                // seconds; with SimilitudG 80 the result is 1 * 100 / 2 = 50.
                 string[] arr = p.AnalisisSegundos.Split(';');
-                int segundos = arr.Length;
+                int segundos = Math.Max(1, arr.Length - 1);
                 int sucesos = 0;
                 foreach (string linea in arr)
                 {
@@ -529,14 +527,14 @@ namespace libsarvmono
                 int count = 0;
                 string an = string.Empty;
 
-                double sumasegundo = 0;
+                double sumasegundo = lst[0].Item3;
                 double sucesosxsegundo = 0;
                 Int64 lstAnalisisCounts = lst.Count;
 
 
 
-                // Starts at 1, so frame 0 is never summed. Every 30 frames a "second:average;"
-                // entry is written. A trailing partial second is not written.
+                // Frame 0 is summed before the loop. Every 30 frames a "second:average;" entry is
+                // written. A trailing partial second is not written.
                 for (int i = 1; i < lstAnalisisCounts; i++)
                 {
                     if (i % 30 == 0)
@@ -638,30 +636,29 @@ namespace libsarvmono
         }
 
         /// <summary>
-        /// Sorts by frame and walks pairs (0,1), (2,3) and so on. If two hits are closer than the
-        /// version length plus 30 frames, the lower-similarity one is removed from the caller's
-        /// list. This repeats until a pass removes nothing. Example: with FramesDuracion 900, hits
-        /// at 1000 and 1800 give 1800 - 930 = 870 &lt; 1000, so they merge.
+        /// Sorts by frame and walks neighbouring pairs. When two hits are closer than the version
+        /// length plus 30 frames, the lower-similarity one is removed from the caller's list and
+        /// the pass starts over. This repeats until a pass removes nothing. Example: with
+        /// FramesDuracion 900, hits at 1000 and 1800 give 1800 - 930 = 870 &lt; 1000, so they
+        /// merge.
         /// </summary>
         private static List<clsMonitoreo> get_Simplificado(List<clsMonitoreo> lista, int FramesDuracion)
         {
             try
             {
-                // Fewer than three hits are returned untouched, so two close hits are never
-                // merged.
-                if (lista.Count < 3)
+                if (lista.Count < 2)
                 {
                     return lista;
                 }
                 List<clsMonitoreo> lst = lista.OrderBy(o => o.IDFrame).ToList();
 
                 Int64 Ultimo = lst.Count;
-                if (Ultimo < 3)
+                if (Ultimo < 2)
                 {
                     return lst;
                 }
                 int borradores = 0;
-                for (int i = 0; i < Ultimo - 2; i = i + 2)
+                for (int i = 0; i < Ultimo - 1 & borradores == 0; i++)
                 {
                     int FrRestado = lst[i + 1].IDFrame - FramesDuracion - 30;
                     if (lst[i].IDFrame > FrRestado)
@@ -719,7 +716,7 @@ namespace libsarvmono
                 m.Cuadrante = Cuadrante;
                 // Uses the same alignment formula as the full search, so partial rows group with
                 // their hit.
-                m.IDentificador = Convert.ToUInt64(item.Item1 - FrameInicialV);
+                m.IDentificador = Convert.ToUInt64(Math.Max(0, item.Item1 - FrameInicialV));
                 lstHolder.Add(m);
             }
 
@@ -752,9 +749,9 @@ namespace libsarvmono
         }
 
         /// <summary>
-        /// Compares only neighbours in the current list order. If two aligned starts are less than
-        /// Duracion * 30 frames apart, it keeps the higher similarity (the later row on a tie),
-        /// then rescans from the start. Example: Duracion 30 gives a 900-frame window.
+        /// Compares neighbours in list order, so the caller sorts by IDentificador. If two aligned
+        /// starts are less than Duracion * 30 frames apart, it keeps the higher similarity (the
+        /// later row on a tie), then rescans from the start. Example: Duracion 30 gives a 900-frame window.
         /// </summary>
         private List<clsMonitoreo> get_SimplificadoFromDuplicados(List<clsMonitoreo> lista)
         {

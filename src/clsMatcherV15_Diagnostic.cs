@@ -125,9 +125,8 @@ namespace libsarvmono
                 foreach (clsMonitoreo m in Monitoreo)
                 {
                     // The start of the airing in the recording is the matched frame minus the
-                    // anchor offset. Convert.ToUInt64 throws OverflowException if the match lies
-                    // before frame FrameAMuestrear.
-                    m.IDentificador = Convert.ToUInt64(m.IDFrame - FrameAMuestrear);//Este es el inicio
+                    // anchor offset. An airing that started before the recording starts at 0.
+                    m.IDentificador = Convert.ToUInt64(Math.Max(0, m.IDFrame - FrameAMuestrear));//Este es el inicio
                     m.FrameVI = FrameAMuestrear;//El inicio de la version
                     m.Duracion = Duracion;
                     ListaFinal.Add(m);
@@ -210,9 +209,9 @@ namespace libsarvmono
 
             foreach (int ID in lstIFrames)
             {
-                // Ascending order puts the entry with the lowest average similarity at index 0,
+                // Descending order puts the entry with the highest average similarity at index 0,
                 // and that entry supplies the scores.
-                List<clsItemI> items1 = lstItemI.Where(o => o.Item7 == ID).OrderBy(o => o.Item3).ToList();
+                List<clsItemI> items1 = lstItemI.Where(o => o.Item7 == ID).OrderByDescending(o => o.Item3).ToList();
                 if (items1.Count == 0) { continue; }
                 clsItemI dato = items1[0];
                 List<clsMonitoreo> listamo = ListaFinal.Where(o => o.IDentificador == Convert.ToUInt64(dato.Item7)).ToList();
@@ -246,14 +245,14 @@ namespace libsarvmono
                 AnalisisFinal.Add(m);
             }
             //FILTRO DEFINITIVO
-            listaitms = get_SimplificadoFromDuplicados(listaitms);
+            listaitms = get_SimplificadoFromDuplicados(listaitms.OrderBy(o => o.IDentificador).ToList());
 
             foreach (clsMonitoreo m in listaitms)
             {
                 // AnalisisSegundos ends with ';', so Split leaves a trailing empty entry. That
-                // entry is skipped but still counted in conteo.
+                // entry is skipped and not counted in conteo.
                 string[] lst = m.AnalisisSegundos.Split(';');
-                int conteo = lst.Length;
+                int conteo = Math.Max(1, lst.Length - 1);
                 int malos = 0;
                 foreach (string s in lst)
                 {
@@ -265,8 +264,8 @@ namespace libsarvmono
                         malos++;
                     }
                 }
-                // Percentage of per-second entries above SimilitudG. Example: "0:85;1:70;" gives 3
-                // parts and 1 above 80, so 33.33.
+                // Percentage of per-second entries above SimilitudG. Example: "0:85;1:70;" gives 2
+                // seconds and 1 above 80, so 50.
                 m.Similitud2 = malos * 100.0 / conteo;
                 // Rounds to two decimals by formatting with N2 and parsing back.
                 m.Similitud2 = double.Parse(string.Format(m.Similitud2.ToString("N2"), 0));
@@ -628,12 +627,11 @@ namespace libsarvmono
 
                 int cuantos = 0;
                 string segundos = string.Empty;
-                double Suma = 0;
+                double Suma = lstTodos[0].Item3;
                 double buenos = 0;
                 long Count = lstTodos.Count;
                 // Every 30 frames, one "second:average;" entry is written and the sum is reset.
-                // The loop starts at 1, so the first window sums 29 frames, and a trailing partial
-                // window is not written. Example: 95 frames give entries at i = 30, 60 and 90, so
+                // Frame 0 is summed before the loop, and a trailing partial window is not written. Example: 95 frames give entries at i = 30, 60 and 90, so
                 // three seconds.
                 for (int i = 1; i < Count; i++)
                 {
@@ -671,22 +669,22 @@ namespace libsarvmono
 
 
         /// <summary>
-        /// Walks detections sorted by frame, in steps of 2. When the pair at i and i+1 is closer
-        /// than the version length plus 30 frames, the lower-similarity one is removed. It repeats
-        /// until a pass removes nothing. Lists shorter than 3 are returned unchanged, and any
-        /// exception returns the list as it stands.
+        /// Walks detections sorted by frame. When the pair at i and i+1 is closer than the version
+        /// length plus 30 frames, the lower-similarity one is removed and the pass starts over. It
+        /// repeats until a pass removes nothing. Lists shorter than 2 are returned unchanged, and
+        /// any exception returns the list as it stands.
         /// </summary>
         static List<clsMonitoreo> get_Simplificado(List<clsMonitoreo> lista, int FramesDuracion)
         {
             try
             {
-                if (lista.Count < 3) { return lista; }
+                if (lista.Count < 2) { return lista; }
                 List<clsMonitoreo> lstSorted = lista.OrderBy(o => o.IDFrame).ToList();
                 long cuenta = lstSorted.Count;
-                if (cuenta < 3) { return lstSorted; }
+                if (cuenta < 2) { return lstSorted; }
 
                 int Procesamientos = 0;
-                for (int i = 0; i < cuenta - 2; i = i + 2)
+                for (int i = 0; i < cuenta - 1 & Procesamientos == 0; i++)
                 {
                     // Example: FramesDuracion 900 with detections at 1000 and 1800 gives 1800 -
                     // 930 = 870. Since 1000 > 870, they overlap and one is dropped.
@@ -697,7 +695,7 @@ namespace libsarvmono
                         if (lstSorted[i].Similitud > lstSorted[i + 1].Similitud)
                         {
                             // Removal works on the caller's list, while indexes follow the sorted
-                            // copy, so the loop stays valid within one pass.
+                            // copy; the pass ends at the first removal.
                             lista.Remove(lstSorted[i + 1]);
                             Procesamientos++;
 
@@ -740,7 +738,7 @@ namespace libsarvmono
                 m.Cuadrante = Cuadrante;
                 // Uses the same start formula as get_Monitoreo, so quadrant results group with
                 // their whole-frame result by IDentificador.
-                m.IDentificador = Convert.ToUInt64(t.Item1 - FrameInicialV);
+                m.IDentificador = Convert.ToUInt64(Math.Max(0, t.Item1 - FrameInicialV));
                 lstTodos.Add(m);
             }
 
@@ -843,7 +841,7 @@ namespace libsarvmono
         /// <summary>
         /// Two records whose starts lie closer than Duracion*30 frames count as one airing. The
         /// lower-similarity record is removed and the scan restarts, until no pair is that close.
-        /// Only neighbours in list order are compared.
+        /// Only neighbours in list order are compared, so the caller sorts by IDentificador.
         /// </summary>
         List<clsMonitoreo> get_SimplificadoFromDuplicados(List<clsMonitoreo> lista)
         {

@@ -290,12 +290,11 @@ namespace libsarvmono
         bool Paso = hashsim > Similitud & redsim > Similitud & bluesim > Similitud & greensim > Similitud;
         int Segundo = 0;
         //Promedio de similitud por segundo:
-        for (int i = 1; i < lstGrupo.Count; i++)
+        for (int i = 0; i < lstGrupo.Count; i++)
         {
-          // Every 30 pairs, one per-second entry "second:average" is emitted. Pair 0 is never
-          // added because the loop starts at 1, so the first bucket sums 29 values but is still
-          // divided by 30. Any trailing partial second is never emitted.
-          if (i % 30 == 0)
+          // Every 30 pairs, one per-second entry "second:average" is emitted. Any trailing partial
+          // second is never emitted.
+          if (i > 0 & i % 30 == 0)
           {
             StreamStrak += Segundo + ":" + (AuxMax / 30).ToString("N0") + ";";
             Segundo++;

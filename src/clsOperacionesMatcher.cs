@@ -121,7 +121,7 @@ namespace libsarvmono
                 if (File.Exists(ArchivoLocal))
                 {
                     string contenido = System.IO.File.ReadAllText(ArchivoLocal);
-                    l = clsHashColorOperations.GetListFromCSV(contenido);
+                    l = clsHashColorOperations.GetListFromCSV(contenido) ?? l;
                 }
             }
 

@@ -55,9 +55,8 @@ namespace libsarvmono
             if (File.Exists(ArchivoParamGenerales))
             {
                 string strJSON = File.ReadAllText(ArchivoParamGenerales);
-                // Deserializing replaces p, so lista_medios becomes whatever the file held. It can
-                // be null when the saved JSON has it null, and the Add calls in role 1 would then
-                // throw.
+                // Deserializing replaces p, so lista_medios becomes whatever the file held until
+                // role 1 asks for it again.
                 p = JsonConvert.DeserializeObject<clsParametrosComputadora>(strJSON);
             }
             // OS is always refreshed from the current machine, even when values come from an older
@@ -185,8 +184,8 @@ namespace libsarvmono
                 Console.WriteLine("Coloque los IDMedios separados por comas ',' . Por ejemplo :  15,16,21");
                 strValor= Console.ReadLine();
                 // "15,16,21" gives [15,16,21]. A blank entry such as a trailing comma fails
-                // TryParse, and Set starts over. Entries are appended to any list loaded from the
-                // file, so repeating setup can duplicate them.
+                // TryParse, and Set starts over. The answer replaces any list loaded from the file.
+                p.lista_medios = new List<int>();
                 string[] arrMedios = strValor.Split(',');
                 foreach (string s in arrMedios) 
                 {
@@ -239,8 +238,15 @@ namespace libsarvmono
                 Console.WriteLine("Cual es el IDComputadora de la computadora maestra ( Padre ) ?");
                 p.IDComputadora_Parent = Console.ReadLine();
                 Console.WriteLine("Cuantos dias atras debe la maquina buscar por publicidad?");
-                // Convert.ToInt32 throws on non-numeric input, unlike the TryParse prompts above.
-                p.DiasAnteriores = Convert.ToInt32(Console.ReadLine());
+                strValor = Console.ReadLine();
+                intValor = 0;
+                if (!Int32.TryParse(strValor, out intValor))
+                {
+                    Console.WriteLine("Su opcion no es permitida!!");
+                    return libsarvmono.clsParametrosComputadora.Set();
+
+                }
+                p.DiasAnteriores = intValor;
 
             }
 

@@ -82,9 +82,15 @@ namespace libsarvmono
             clsVariables.Start();
 
             Console.WriteLine("Indique el IDPais que este server procesa");
-            // Convert.ToInt32 throws FormatException on non-numeric input and returns 0 for a null
-            // line. Nothing here retries.
-            clsVariables.param.IDPais = Convert.ToInt32(Console.ReadLine());
+            // On non-numeric input the setup starts over from the beginning.
+            int intValor = 0;
+            if (!Int32.TryParse(Console.ReadLine(), out intValor))
+            {
+                Console.WriteLine("Su opcion no es permitida!!");
+                StartObsoleto();
+                return;
+            }
+            clsVariables.param.IDPais = intValor;
 
             Console.WriteLine("Indique el tipo de server que esta configurando:");
             Console.WriteLine("1-) Server Huellas de versiones");
@@ -113,13 +119,14 @@ namespace libsarvmono
             using (System.Net.WebClient client = new System.Net.WebClient())
             {           
                 string paramsP = clsVariables.strServidorLlaves + "/config/param_llaves.txt";     
-                // The existing file is deleted first, so if DownloadFile then fails, no parameter
-                // file is left behind.
+                // The file is downloaded before the existing one is deleted, so a failed download
+                // leaves the old parameter file in place.
+                byte[] llaves = client.DownloadData(paramsP);
                 if (File.Exists(clsVariables.strArchivoParametros))
                 {
                     File.Delete(clsVariables.strArchivoParametros);
                 }
-                client.DownloadFile(paramsP, clsVariables.strArchivoParametros);
+                File.WriteAllBytes(clsVariables.strArchivoParametros, llaves);
             }
 
         }

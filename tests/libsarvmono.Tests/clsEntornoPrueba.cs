@@ -34,7 +34,7 @@ namespace libsarvmono.Tests
     { ""IDRegistro"": 5001, ""Canal"": 12, ""IDPais"": 3, ""HoraInicio"": ""2026-12-01T20:00:00"" },
     { ""IDRegistro"": 5002, ""Canal"": 7, ""IDPais"": 4, ""HoraInicio"": ""2026-12-02T08:30:00"" }
   ],
-  ""Versiones"": [ { ""IDVersion"": 701, ""IDPais"": 3 }, { ""IDVersion"": 702, ""IDPais"": 3 } ]
+  ""Versiones"": [ { ""IDVersion"": 701, ""IDPais"": 3 }, { ""IDVersion"": 702, ""IDPais"": 3 }, { ""IDVersion"": 703, ""IDPais"": 3 } ]
 }");
             TcpListener tcp = new TcpListener(IPAddress.Loopback, 0);
             tcp.Start();

@@ -52,13 +52,14 @@ namespace libsarvmono.Tests
 
         /// <summary>
         /// A recording of Frames frames with a version of FramesVersion frames copied over it so
-        /// that the version's first frame stands at FrameInicio.
+        /// that the version's first frame stands at FrameInicio; frames before the recording's
+        /// first one are left out.
         /// </summary>
         public static List<clsHashColor> GenerarConVersion(Random r, int Frames, int FramesVersion, int FrameInicio, out List<clsHashColor> Version)
         {
             List<clsHashColor> Grabacion = Generar(r, Frames);
             Version = Generar(r, FramesVersion);
-            foreach (clsHashColor v in Version)
+            foreach (clsHashColor v in Version.Where(o => FrameInicio + o.IDFrame > 1))
             {
                 clsHashColor g = Grabacion[(FrameInicio + v.IDFrame - 2) * Regiones.Length + Array.IndexOf(Regiones, v.ID)];
                 g.Hash = v.Hash;

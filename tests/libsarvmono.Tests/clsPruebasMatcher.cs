@@ -9,7 +9,7 @@ namespace libsarvmono.Tests
     public class clsPruebasMatcher
     {
         [Fact]
-        public void Compare_DaUnaFilaPorLaVersionQueSalioYNadaPorLaQueNoTieneArchivo()
+        public void Compare_DaUnaFilaPorLaVersionQueSalioYNadaPorLasQueNoTienenArchivoLegible()
         {
             List<clsHashColor> version;
             List<clsHashColor> grabacion = clsGeneradorHuellas.GenerarConVersion(new Random(11), 6000, 600, 2500, out version);
@@ -17,6 +17,7 @@ namespace libsarvmono.Tests
             string DirVersiones = Path.Combine(Dir, "Huellas_Versiones");
             Directory.CreateDirectory(Path.Combine(DirVersiones, "3"));
             File.WriteAllText(Path.Combine(DirVersiones, "3", "701_all8.txt"), clsGeneradorHuellas.ATexto(version));
+            File.WriteAllText(Path.Combine(DirVersiones, "3", "703_all8.txt"), "esto no es una huella\n");
             File.WriteAllText(Path.Combine(Dir, "5001_all8.txt"), clsGeneradorHuellas.ATexto(grabacion));
 
             List<clsMonitoreo> lst = clsOperacionesMatcher.Compare(Path.Combine(Dir, "5001_all8.txt"), DirVersiones);
@@ -62,6 +63,12 @@ namespace libsarvmono.Tests
         {
             List<clsHashColor> version;
             List<clsHashColor> grabacion = clsGeneradorHuellas.GenerarConVersion(new Random(2), 3000, 450, 1200, out version);
+            // Version frames 35 to 44 are spoilt in the airing, so only the group sampled at
+            // version frame 30 covers them and scores below 100.
+            foreach (clsHashColor h in grabacion.Where(o => o.IDFrame >= 1234 & o.IDFrame <= 1243))
+            {
+                h.Hash = ~h.Hash;
+            }
             clsMatcherV15 v15 = new clsMatcherV15(5002, 80, 80, 75);
             v15.SetHuellasProgramacion(grabacion);
             v15.SetHuellasVersion(702, version);
@@ -78,6 +85,31 @@ namespace libsarvmono.Tests
             Assert.Equal(esperado.Similitud, m.Similitud);
             Assert.Equal(esperado.Similitud2, m.Similitud2);
             Assert.Equal(esperado.FechaHora, m.FechaHora);
+            Assert.Equal(100, m.Similitud);
+            // One whole-frame hit a sample frame, once the hits beside the airing are merged.
+            Assert.Equal(3, diagnostico.AnalisisInicial.Count(o => o.Cuadrante == 0));
+            Assert.Equal(3, v15.AnalisisInicial.Count(o => o.Cuadrante == 0));
+        }
+
+        [Fact]
+        public void MatcherV15_EncuentraUnaSalidaQueEmpezoAntesDeLaGrabacion()
+        {
+            List<clsHashColor> version;
+            List<clsHashColor> grabacion = clsGeneradorHuellas.GenerarConVersion(new Random(4), 3000, 450, -19, out version);
+            clsMatcherV15 v15 = new clsMatcherV15(5002, 80, 80, 75);
+            v15.SetHuellasProgramacion(grabacion);
+            v15.SetHuellasVersion(702, version);
+            clsMatcherV15_Diagnostic diagnostico = new clsMatcherV15_Diagnostic(5002, 80, 80, 75);
+            diagnostico.SetHuellasProgramacion(grabacion);
+            diagnostico.SetHuellasVersion(702, version);
+
+            foreach (List<clsMonitoreo> lst in new[] { v15.get_Monitoreo(), diagnostico.get_Monitoreo() })
+            {
+                clsMonitoreo m = Assert.Single(lst);
+                Assert.Equal(0UL, m.IDentificador);
+                Assert.Equal(11, m.IDFrame);
+                Assert.Equal(100, m.Similitud);
+            }
         }
 
         [Fact]

@@ -63,6 +63,10 @@ namespace libsarvmono.Tests
             escrito = Responder(string.Empty, () => { leido = clsParametrosComputadora.Get(); });
             Assert.Equal(string.Empty, escrito);
             Assert.Equal(JsonConvert.SerializeObject(p), JsonConvert.SerializeObject(leido));
+
+            // Setup run again over the saved file replaces the media list.
+            Responder("1\nPC01\n3\n10.0.0.5\n12\n45\n" + Dir + "\n" + Dir + "\n\n" + Dir + "\n\n15,16\n", () => { p = clsParametrosComputadora.Set(); });
+            Assert.Equal(new List<int> { 15, 16 }, p.lista_medios);
         }
 
         [Fact]
@@ -76,7 +80,7 @@ namespace libsarvmono.Tests
             Assert.Equal(5, p.DiasMP4);
 
             File.Delete(clsParametrosComputadora.ArchivoParamGenerales);
-            Responder("3\nPC03\n3\n10.0.0.7\nPADRE3\n7\n", () => { p = clsParametrosComputadora.Set(); });
+            Responder("3\nPC03\n3\n10.0.0.7\nPADRE3\nsiete\n3\nPC03\n3\n10.0.0.7\nPADRE3\n7\n", () => { p = clsParametrosComputadora.Set(); });
             Assert.Equal("PADRE3", p.IDComputadora_Parent);
             Assert.Null(p.IDComputadora_Reproceso);
             Assert.Equal(7, p.DiasAnteriores);
@@ -86,7 +90,7 @@ namespace libsarvmono.Tests
         public void StartObsoleto_GuardaPaisYComputadoraQueSeLeenDeNuevo()
         {
             clsVariables.param = new clsParametrosComputadora();
-            Responder("4\nSRV9\n", () => clsParametrosGenerales.StartObsoleto());
+            Responder("cuatro\n4\nSRV9\n", () => clsParametrosGenerales.StartObsoleto());
             Assert.Equal(clsEntornoPrueba.Llaves, File.ReadAllText(clsVariables.strArchivoParametros));
 
             clsParametrosGenerales leido = clsParametrosGenerales.get_ParametrosGeneralesFromFileObsoleto();
