@@ -631,8 +631,8 @@ namespace libsarvmono
                 double buenos = 0;
                 long Count = lstTodos.Count;
                 // Every 30 frames, one "second:average;" entry is written and the sum is reset.
-                // Frame 0 is summed before the loop, and a trailing partial window is not written. Example: 95 frames give entries at i = 30, 60 and 90, so
-                // three seconds.
+                // Frame 0 is summed before the loop, and a trailing partial window is not written.
+                // Example: 95 frames give entries at i = 30, 60 and 90, so three seconds.
                 for (int i = 1; i < Count; i++)
                 {
                     if ((i % (int)30) == 0)
