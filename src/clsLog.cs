@@ -22,8 +22,8 @@ namespace libsarvmono
         {
             try
             {
-                string strDirGeneral = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "SERVER_SARV_MONO").ToString();
-                string strDirLogs = Path.Combine(strDirGeneral, "Logs").ToString();
+                string strDirGeneral = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "SERVER_SARV_MONO");
+                string strDirLogs = Path.Combine(strDirGeneral, "Logs");
                 ArchivoLog = Path.Combine(strDirLogs, "Log-" + paso + ".txt");
                 if (File.Exists(ArchivoLog))
                 {

@@ -75,7 +75,7 @@ namespace libsarvmono
                 // lstV.Count / FPS is integer division, done before the division by 29.97.
                 // Example: 4500 entries over 5 quadrants gives 900 frames, 900 / 29.97 = 30.03,
                 // and Ceiling makes it 31 seconds.
-                Duracion = (int)Math.Ceiling((double)(lstV.Count / FPS / 29.97));
+                Duracion = (int)Math.Ceiling(lstV.Count / FPS / 29.97);
             }
 
             // The sample frames are version frame indexes that each start a separate full search.
@@ -262,7 +262,7 @@ namespace libsarvmono
                 p.Similitud2 = (sucesos * 100d) / segundos;
                 // Rounds to two decimals by formatting with "N2" and parsing back. Both steps use
                 // the current culture.
-                p.Similitud2 = double.Parse(string.Format((p.Similitud2).ToString("N2"), new object[0]));
+                p.Similitud2 = double.Parse(p.Similitud2.ToString("N2"));
 
 
             }
@@ -561,7 +561,7 @@ namespace libsarvmono
                 cv.Item4 = ExactoAzul;
                 cv.Item5 = ExactoVerde;
                 cv.Item6 = Veredicto;
-                cv.Item7 = (String)an;
+                cv.Item7 = an;
                 return cv;
             }
             catch (Exception ex)
@@ -600,7 +600,7 @@ namespace libsarvmono
                 {
                     lstPCortada.Add(lstPOriginal[i + IDFrameInicial - 1]);
                 }
-            };
+            }
             Cuenta_HuellasV = lstPCortada.Count();
 
             double porcentaje = 0;
@@ -741,8 +741,8 @@ namespace libsarvmono
         {
             List<clsTuple3> lst = new List<clsTuple3>();
             // Not sorted by IDFrame, unlike the full search, so list order decides the alignment.
-            List<clsHashColor> prog = lstP.Where(o => o.ID == Cuadrante).ToList(); ;
-            List<clsHashColor> ver = lstV.Where(o => o.ID == Cuadrante).ToList(); ;
+            List<clsHashColor> prog = lstP.Where(o => o.ID == Cuadrante).ToList();
+            List<clsHashColor> ver = lstV.Where(o => o.ID == Cuadrante).ToList();
             clsTuple3 t = get_GroupEvaluation_U(FramePropuestaP, SimilitudG, prog, ver, FrameInicialV);
             lst.Add(t);
             return lst;

@@ -268,7 +268,7 @@ namespace libsarvmono
                 // seconds and 1 above 80, so 50.
                 m.Similitud2 = malos * 100.0 / conteo;
                 // Rounds to two decimals by formatting with N2 and parsing back.
-                m.Similitud2 = double.Parse(string.Format(m.Similitud2.ToString("N2"), 0));
+                m.Similitud2 = double.Parse(m.Similitud2.ToString("N2"));
             }
 
             lstMonitoreo = listaitms;
@@ -387,7 +387,7 @@ namespace libsarvmono
 
             if (CandidatosArriba.Count() <= 2000) { return CandidatosArriba; }
 
-            double similitud = (double)SimilitudI;
+            double similitud = SimilitudI;
             while (CandidatosArriba.Count() > 2000)
             {
                 similitud = similitud + 1;
@@ -635,7 +635,7 @@ namespace libsarvmono
                 // Example: 95 frames give entries at i = 30, 60 and 90, so three seconds.
                 for (int i = 1; i < Count; i++)
                 {
-                    if ((i % (int)30) == 0)
+                    if (i % 30 == 0)
                     {
                         if (Suma / 30.00 > Similitud)
                         {

@@ -304,7 +304,7 @@ namespace libsarvmono
         }
         return Tuple.Create(IDFrameInicial, hashsim, redsim, bluesim, greensim,
           Paso,
-          StreamStrak.ToString());
+          StreamStrak);
       }
       catch (Exception)
       {
@@ -511,7 +511,7 @@ namespace libsarvmono
       int similitudes = lstCompare.Where(o => o.Similitud >= MinimoPorcentaje).Count();
       // This is the percentage of distinct Sample1 hashes whose best match reaches the minimum. An
       // empty Sample1 divides by zero in floating point and gives NaN.
-      PorcentajeMayor = (((double)similitudes * 100.0) / aux1.Count);
+      PorcentajeMayor = similitudes * 100.0 / aux1.Count;
       return lstCompare;
     }
   }

@@ -15,7 +15,7 @@ namespace libsarvmono
         /// Settings for this machine as JSON. Set writes the file and Get reads it; both use this
         /// path.
         /// </summary>
-        public static string ArchivoParamGenerales = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "param_generales_computadora1.txt").ToString();
+        public static string ArchivoParamGenerales = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "param_generales_computadora1.txt");
         public string OS { get; set; }
         public string IDComputadora { get; set; }
         /// <summary>

@@ -15,7 +15,7 @@ namespace libsarvmono
         /// clsParametrosComputadora uses a different file name, so the two settings sets never
         /// overwrite each other.
         /// </summary>
-        public static string ArchivoParamGenerales = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "param_generales.txt").ToString();
+        public static string ArchivoParamGenerales = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "param_generales.txt");
         public string IDComputadora { get; set; }
         public int IDPais { get; set; }
         public string TipoServer { get; set; }

@@ -70,37 +70,37 @@ namespace libsarvmono
         /// </summary>
         public static void Start()
         {
-            strDirGeneral = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "SERVER_SARV_MONO").ToString();
-            strDirGrabacion = Path.Combine(strDirGeneral, "VideosBase").ToString();
-            strArchivoParametros = Path.Combine(strDirGeneral, "parametros_sarv_java.txt").ToString();
-            strDirProcesados = Path.Combine(strDirGrabacion, "MPG").ToString();
-            strDirComprimidos = Path.Combine(strDirGeneral, "Comprimidos").ToString();
-            strDirImagenesP90 = Path.Combine(strDirGeneral, "ImagenesP90").ToString();
-            strDirImagenesP30 = Path.Combine(strDirGeneral, "ImagenesP30").ToString();
-            strDirParaZIP = Path.Combine(strDirGeneral, "ParaZIP").ToString();
-            strDirUploads = Path.Combine(strDirGeneral, "Uploads").ToString();
-            strDirHuellas = Path.Combine(strDirGeneral, "Huellas_Locales").ToString();
-            strDirHuellasVersiones = Path.Combine(strDirGeneral, "Huellas_Versiones").ToString();
-            strDirHuellasProgramacion = Path.Combine(strDirGeneral, "Huellas_Programacion").ToString();
-            strDirVideosVersiones = Path.Combine(strDirGeneral, "Videos_Versiones").ToString();
+            strDirGeneral = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "SERVER_SARV_MONO");
+            strDirGrabacion = Path.Combine(strDirGeneral, "VideosBase");
+            strArchivoParametros = Path.Combine(strDirGeneral, "parametros_sarv_java.txt");
+            strDirProcesados = Path.Combine(strDirGrabacion, "MPG");
+            strDirComprimidos = Path.Combine(strDirGeneral, "Comprimidos");
+            strDirImagenesP90 = Path.Combine(strDirGeneral, "ImagenesP90");
+            strDirImagenesP30 = Path.Combine(strDirGeneral, "ImagenesP30");
+            strDirParaZIP = Path.Combine(strDirGeneral, "ParaZIP");
+            strDirUploads = Path.Combine(strDirGeneral, "Uploads");
+            strDirHuellas = Path.Combine(strDirGeneral, "Huellas_Locales");
+            strDirHuellasVersiones = Path.Combine(strDirGeneral, "Huellas_Versiones");
+            strDirHuellasProgramacion = Path.Combine(strDirGeneral, "Huellas_Programacion");
+            strDirVideosVersiones = Path.Combine(strDirGeneral, "Videos_Versiones");
             // Trabajo sits inside Huellas_Versiones, so Huellas_Versiones has to be created first.
             // Create calls are ordered parent before child for this reason.
-            strDirTrabajoVersiones = Path.Combine(strDirHuellasVersiones, "Trabajo").ToString();
-            strDirMonitoreoInsert = Path.Combine(strDirGeneral, "MonitoreoInsert").ToString();
-            strDirBackUpMP4 = Path.Combine(strDirGeneral, "BackUpMP4").ToString();
-            strDirLogs = Path.Combine(strDirGeneral, "Logs").ToString();
-            strDirRespaldo = Path.Combine(strDirGeneral, "Respaldo").ToString();
-            strDirPendienteMonitoreo = Path.Combine(strDirGeneral, "PendienteMonitoreo").ToString();
-            strDirTemporales = Path.Combine(strDirGeneral, "Temporales").ToString();
-            strDirReproceso = Path.Combine(strDirGeneral, "Reproceso").ToString();
+            strDirTrabajoVersiones = Path.Combine(strDirHuellasVersiones, "Trabajo");
+            strDirMonitoreoInsert = Path.Combine(strDirGeneral, "MonitoreoInsert");
+            strDirBackUpMP4 = Path.Combine(strDirGeneral, "BackUpMP4");
+            strDirLogs = Path.Combine(strDirGeneral, "Logs");
+            strDirRespaldo = Path.Combine(strDirGeneral, "Respaldo");
+            strDirPendienteMonitoreo = Path.Combine(strDirGeneral, "PendienteMonitoreo");
+            strDirTemporales = Path.Combine(strDirGeneral, "Temporales");
+            strDirReproceso = Path.Combine(strDirGeneral, "Reproceso");
             // These two YaCargadas folders are built from the ImagenesP90 and Huellas_Locales
             // paths set above. Moving these lines above those assignments would combine with empty
             // strings.
             strDirYaCargadasP90 = Path.Combine(strDirImagenesP90, "YaCargadas");
             strDirYaCargadasHuellasP = Path.Combine(strDirHuellas, "YaCargadas");
-            strArchivoPaso1220 = Path.Combine(strDirGeneral, "paso_1220_parajava.exe").ToString();
-            strDirJobs = Path.Combine(strDirGeneral, "Jobs").ToString();
-            strDirVersionesMPG = Path.Combine(strDirGeneral, "VersionesMPG").ToString();
+            strArchivoPaso1220 = Path.Combine(strDirGeneral, "paso_1220_parajava.exe");
+            strDirJobs = Path.Combine(strDirGeneral, "Jobs");
+            strDirVersionesMPG = Path.Combine(strDirGeneral, "VersionesMPG");
             // The Linux location is the default, and the Windows branch below overrides it. The
             // jar argument starts with a space so it can be appended straight after the java
             // executable name.
