@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Linq;
 
 namespace libsarvmono
@@ -270,9 +269,8 @@ namespace libsarvmono
 
 
             lstMonitoreo = lstfinal;
-            List<clsMonitoreo> lstpruebas = new List<clsMonitoreo>();
             // Rows backed by more than four quadrant rows above 75 are written to the console.
-            lstpruebas = lstMonitoreo.Where(p => p.Cuadrante > 4).ToList();
+            List<clsMonitoreo> lstpruebas = lstMonitoreo.Where(p => p.Cuadrante > 4).ToList();
             foreach (clsMonitoreo m in lstpruebas)
             {
                 Console.WriteLine(m.IDVersion + " , " + m.IDFrame + " , " + m.FechaHora + " , " + m.Cuadrante + " , " + m.Similitud);
@@ -281,8 +279,6 @@ namespace libsarvmono
         }
         private List<clsMonitoreo> ProcesarMonitoreoTotal(int Cuadrante, double SimilitudI, double SimilitudG, UInt64 IDRegistro, int IDVersion, int FrameInicialV)
         {
-            Stopwatch sw = new Stopwatch();
-            sw.Start();
             // With no programme fingerprints, the unfiltered lists are passed straight through to
             // the search.
             if (lstP == null)
@@ -314,9 +310,6 @@ namespace libsarvmono
 
         private static List<clsMonitoreo> get_MonitoreoInterno(List<clsHashColor> HuellasP, List<clsHashColor> HuellasV, int Cuadrante, int FrameInicialVersion, double SimilitudI, double SimilitudG, UInt64 IDRegistro)
         {
-            Int64 milliseconds_inicio = 0;
-
-
             List<int> cndinicio;
 
             List<clsTuple2> CandidatosAmpliado = get_Candidates_Ampliado(HuellasP, HuellasV, FrameInicialVersion);
@@ -366,7 +359,6 @@ namespace libsarvmono
             List<clsTuple2> Resultados = new List<clsTuple2>();
             try
             {
-                List<int> lstI = new List<int>();
                 // Throws when the version has no entry at FrameMuestra. The catch logs it and
                 // returns whatever was collected, possibly nothing.
                 clsHashColor hcq = lstV[FrameMuestra];
@@ -410,12 +402,10 @@ namespace libsarvmono
 
         private static List<clsMonitoreo> get_MonitoreoByCuadrante_U_Filtrado(List<clsHashColor> HuellasP, List<clsHashColor> HuellasV, int FrameInicialV, double SimilitudI, double SimilitudG, int Cuadrante, UInt64 IDRegistro)
         {
-            List<clsMonitoreo> lstmon = new List<clsMonitoreo>();
             // The per-quadrant filter drops candidates whose average exact similarity is not above
             // SimilitudG, before merging nearby hits.
-            lstmon = get_MonitoreoByCuadrante_U(HuellasP, HuellasV, FrameInicialV, SimilitudI, SimilitudG, Cuadrante).Where(o => o.Similitud > SimilitudG).ToList();
+            List<clsMonitoreo> lstmon = get_MonitoreoByCuadrante_U(HuellasP, HuellasV, FrameInicialV, SimilitudI, SimilitudG, Cuadrante).Where(o => o.Similitud > SimilitudG).ToList();
             int CantV = HuellasV.Count;
-            int antes = 0;
 
             // Nearby hits are merged using the version's frame count as the window.
             lstmon = get_Simplificado(lstmon, CantV);
@@ -528,7 +518,6 @@ namespace libsarvmono
                 string an = string.Empty;
 
                 double sumasegundo = lst[0].Item3;
-                double sucesosxsegundo = 0;
                 Int64 lstAnalisisCounts = lst.Count;
 
 
@@ -541,10 +530,6 @@ namespace libsarvmono
                     {
 
 
-                        if ((sumasegundo / 30) > Similitud)
-                        {
-                            sucesosxsegundo = sucesosxsegundo + 1;
-                        }
                         an = an + count + ":" + (int)(sumasegundo / 30) + @";";
                         count = count + 1;
                         sumasegundo = 0;
@@ -564,7 +549,7 @@ namespace libsarvmono
                 cv.Item7 = an;
                 return cv;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return null;
             }
@@ -584,8 +569,6 @@ namespace libsarvmono
             double T = 0;
             double U = 0;
             bool W = false;
-            int COUNTER = 0;
-            List<clsHashColor> lstP_aux = lstVCortada;
             clsHashColor cargada;
             clsHashColor proveniente;
             for (int i = 0; i < Cuenta_HuellasV; i++)
@@ -603,7 +586,6 @@ namespace libsarvmono
             }
             Cuenta_HuellasV = lstPCortada.Count();
 
-            double porcentaje = 0;
             for (int i = 0; i < Cuenta_HuellasV; i++)
             {
 
@@ -611,7 +593,7 @@ namespace libsarvmono
 
 
 
-                cargada = lstP_aux[i];          //conforme la versión
+                cargada = lstVCortada[i];          //conforme la versión
                 proveniente = lstPCortada[i];   //conforme la programación
 
                 R = clsHashColor.Similarity(cargada, proveniente);
@@ -621,17 +603,16 @@ namespace libsarvmono
 
                 // W needs the exact score and every channel above Similitud, frame by frame.
                 W = (R > Similitud) & (S > Similitud) & (T > Similitud) & (U > Similitud);
-                porcentaje += R;
                 clsTuple1 tp = new clsTuple1();
                 tp.Item1 = lstPCortada[i].IDFrame;
-                tp.Item2 = lstP_aux[i].IDFrame;
+                tp.Item2 = lstVCortada[i].IDFrame;
                 tp.Item3 = R;
                 tp.Item4 = S;
                 tp.Item5 = T;
                 tp.Item6 = U;
                 tp.Item7 = W;
                 lst.Add(tp);
-            } porcentaje = porcentaje / Cuenta_HuellasV;
+            }
             return lst;
         }
 
@@ -685,7 +666,7 @@ namespace libsarvmono
                     return lista;
                 }
             }
-            catch (Exception exx)
+            catch (Exception)
             {
                 return lista;
             }

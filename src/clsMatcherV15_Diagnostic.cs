@@ -272,10 +272,9 @@ namespace libsarvmono
             }
 
             lstMonitoreo = listaitms;
-            List<clsMonitoreo> lstF = new List<clsMonitoreo>();
             // Only merged records with more than four agreeing results are written to the console.
             // All records are returned.
-            lstF = lstMonitoreo.Where(p => p.Cuadrante > 4).ToList();
+            List<clsMonitoreo> lstF = lstMonitoreo.Where(p => p.Cuadrante > 4).ToList();
             foreach (clsMonitoreo p in lstF)
             {
                 Console.WriteLine(p.IDVersion + " , " + p.IDFrame + " , " + p.FechaHora + " , " + p.Cuadrante + " , " + p.Similitud);
@@ -349,10 +348,8 @@ namespace libsarvmono
         /// <returns></returns>
         static List<clsMonitoreo> get_MonitoreoInterno(List<clsHashColor> HuellasP, List<clsHashColor> HuellasV, int Cuadrante, int FrameInicialVersion, double SimilitudI, double SimilitudG, ulong IDRegistro)
         {
-            List<double> lstTime = new List<double>();
             Stopwatch cronometro = new Stopwatch();
             cronometro.Start();
-            long elapsed = 0;
 
             // Iniciales here is computed but not passed on. get_MonitoreoByCuadrante_U_Filtrado
             // repeats the candidate search itself.
@@ -416,8 +413,6 @@ namespace libsarvmono
             List<clsTuple2> lst = new List<clsTuple2>();
             try
             {
-                List<int> lstCandidatos = new List<int>();
-
                 // If FrameMuestra is outside lstV, the catch below logs it and an empty list is
                 // returned.
                 clsHashColor A = lstV[FrameMuestra];
@@ -471,14 +466,12 @@ namespace libsarvmono
         {
             Stopwatch cwt = new Stopwatch();
             cwt.Start();
-            List<clsMonitoreo> listado = new List<clsMonitoreo>();
             // Only candidates whose average over the whole aligned run exceeds SimilitudG are
             // kept, before overlaps are reduced.
-            listado = get_MonitoreoByCuadrante_U(HuellasP, HuellasV, FrameInicialV, SimilitudI, SimilitudG, Cuadrante).Where(o => o.Similitud > SimilitudG).ToList();
+            List<clsMonitoreo> listado = get_MonitoreoByCuadrante_U(HuellasP, HuellasV, FrameInicialV, SimilitudI, SimilitudG, Cuadrante).Where(o => o.Similitud > SimilitudG).ToList();
             Console.WriteLine("\t\t\tCuadranteByU {0}", cwt.ElapsedMilliseconds);
             cwt.Restart();
             int FramesDuracion = HuellasV.Count;
-            int ContadorDebug = 0;
             listado = get_Simplificado(listado, FramesDuracion);
             Console.WriteLine("\t\t\tSimplificado {0}", cwt.ElapsedMilliseconds);
             cwt.Restart();
@@ -628,7 +621,6 @@ namespace libsarvmono
                 int cuantos = 0;
                 string segundos = string.Empty;
                 double Suma = lstTodos[0].Item3;
-                double buenos = 0;
                 long Count = lstTodos.Count;
                 // Every 30 frames, one "second:average;" entry is written and the sum is reset.
                 // Frame 0 is summed before the loop, and a trailing partial window is not written.
@@ -637,10 +629,6 @@ namespace libsarvmono
                 {
                     if (i % 30 == 0)
                     {
-                        if (Suma / 30.00 > Similitud)
-                        {
-                            buenos++;
-                        }
                         // The average is truncated to an int in the text.
                         segundos += string.Format("{0}:{1};", cuantos, (int)(Suma / 30));
                         cuantos++;
@@ -658,7 +646,6 @@ namespace libsarvmono
                 oTupla.Item5 = green;
                 oTupla.Item6 = IsTrue;
                 oTupla.Item7 = segundos;
-                ElapsedX = cwt.ElapsedMilliseconds;
                 return oTupla;
             }
             catch (Exception)
@@ -783,10 +770,6 @@ namespace libsarvmono
         static List<clsTuple1> get_GrupoALL_U(int IDFrameInicial, double Similitud, Dictionary<int, clsHashColor> dic_huellas_p, ref List<clsHashColor> lstPOriginal, int cuentaPOriginal, List<clsHashColor> lstV, int cuenta_lista, int FrameInicialVersion)
         {
 
-            Stopwatch cwt = new Stopwatch();
-            cwt.Start();
-            List<double> lstT = new List<double>();
-
             List<clsTuple1> lstRetorno = new List<clsTuple1>();
             List<clsHashColor> lstDiccionarioAnteriorResult = new List<clsHashColor>();
 
@@ -795,8 +778,6 @@ namespace libsarvmono
             double blue = 0;
             double green = 0;
             bool IsTrue = false;
-            int IDFramePr = 0;
-            lstT.Add(cwt.ElapsedMilliseconds);
             for (int i = 0; i < cuenta_lista; i++)
             {
                 // The recording frame aligned with version position i is found at key i +
@@ -804,9 +785,7 @@ namespace libsarvmono
                 // makes the caller return null.
                 lstDiccionarioAnteriorResult.Add(dic_huellas_p[i + IDFrameInicial - 1]);
             }
-            lstT.Add(cwt.ElapsedMilliseconds);
             cuenta_lista = lstDiccionarioAnteriorResult.Count;
-            double Suma = 0;
             for (int i = 0; i < cuenta_lista; i++)
             {
                 // Compares position by position: version frame i against recording frame
@@ -816,7 +795,6 @@ namespace libsarvmono
                 blue = 100.00 - Math.Abs(lstV[i].Blue - lstDiccionarioAnteriorResult[i].Blue) * 100.0 / 255.0;
                 green = 100.00 - Math.Abs(lstV[i].Green - lstDiccionarioAnteriorResult[i].Green) * 100.0 / 255.0;
                 IsTrue = (sim > Similitud & red > Similitud & blue > Similitud & green > Similitud);
-                Suma += sim;
                 clsTuple1 oTupla = new clsTuple1();
                 oTupla.Item1 = lstDiccionarioAnteriorResult[i].IDFrame;
                 oTupla.Item2 = lstV[i].IDFrame;
@@ -826,12 +804,7 @@ namespace libsarvmono
                 oTupla.Item6 = green;
                 oTupla.Item7 = IsTrue;
                 lstRetorno.Add(oTupla);
-
-
-                lstT.Add(cwt.ElapsedMilliseconds);
             }
-            lstT.Add(cwt.ElapsedMilliseconds);
-            Suma = Suma / cuenta_lista;
 
 
             return lstRetorno;

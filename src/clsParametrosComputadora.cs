@@ -88,7 +88,6 @@ namespace libsarvmono
             p.IDComputadora = Console.ReadLine();
             Console.WriteLine("Cual es el IDPais?");
             strValor = Console.ReadLine();
-            intValor = 0;
             if (!Int32.TryParse(strValor, out intValor))
             {
                 Console.WriteLine("Su opcion no es permitida!!");
@@ -104,7 +103,6 @@ namespace libsarvmono
             {
                 Console.WriteLine("Segun el tamano de su disco duro,cuantos dias debe guardar los MPG? (Ideal 12 )");
                 strValor = Console.ReadLine();
-                intValor = 0;
                 if (!Int32.TryParse(strValor, out intValor))
                 {
                     Console.WriteLine("Su opcion no es permitida!!");
@@ -115,7 +113,6 @@ namespace libsarvmono
 
                 Console.WriteLine("Segun el tamano de su disco duro,cuantos dias debe guardar los MP4? (Ideal 45 )");
                 strValor = Console.ReadLine();
-                intValor = 0;
                 if (!Int32.TryParse(strValor, out intValor))
                 {
                     Console.WriteLine("Su opcion no es permitida!!");
@@ -189,7 +186,6 @@ namespace libsarvmono
                 string[] arrMedios = strValor.Split(',');
                 foreach (string s in arrMedios) 
                 {
-                    intValor = 0;
                     if (!Int32.TryParse(s, out intValor))
                     {
                         Console.WriteLine("Su opcion no es permitida!!");
@@ -207,7 +203,6 @@ namespace libsarvmono
                 p.IDComputadora_Parent = Console.ReadLine();
                 Console.WriteLine("Segun el tamano de su disco duro,cuantos dias debe guardar los MPG? (Ideal 2 )");
                 strValor = Console.ReadLine();
-                intValor = 0;
                 if (!Int32.TryParse(strValor, out intValor))
                 {
                     Console.WriteLine("Su opcion no es permitida!!");
@@ -218,7 +213,6 @@ namespace libsarvmono
 
                 Console.WriteLine("Segun el tamano de su disco duro,cuantos dias debe guardar los MP4? (Ideal 5 )");
                 strValor = Console.ReadLine();
-                intValor = 0;
                 if (!Int32.TryParse(strValor, out intValor))
                 {
                     Console.WriteLine("Su opcion no es permitida!!");
@@ -239,7 +233,6 @@ namespace libsarvmono
                 p.IDComputadora_Parent = Console.ReadLine();
                 Console.WriteLine("Cuantos dias atras debe la maquina buscar por publicidad?");
                 strValor = Console.ReadLine();
-                intValor = 0;
                 if (!Int32.TryParse(strValor, out intValor))
                 {
                     Console.WriteLine("Su opcion no es permitida!!");
@@ -273,8 +266,7 @@ namespace libsarvmono
             if (File.Exists(ArchivoParamGenerales))
             {
                 string strJSON = File.ReadAllText(ArchivoParamGenerales);
-                clsParametrosComputadora p2 = JsonConvert.DeserializeObject<clsParametrosComputadora>(strJSON);
-                return p2;
+                return JsonConvert.DeserializeObject<clsParametrosComputadora>(strJSON);
             }
             else
             {
