@@ -16,7 +16,7 @@ namespace libsarvmono
         {
             // ReadAllText throws if the recording file is missing; only a null parse result is
             // handled here.
-            List<clsHashColor> lista_huellasP = clsHashColorOperations.GetListFromCSV(System.IO.File.ReadAllText(ArchivoHuellasProgramacion));
+            List<clsHashColor> lista_huellasP = clsHashColorOperations.GetListFromCSV(File.ReadAllText(ArchivoHuellasProgramacion));
             if (lista_huellasP == null)
             {
                 Console.WriteLine("Este archivo no sirve {0}", ArchivoHuellasProgramacion);
@@ -120,7 +120,7 @@ namespace libsarvmono
 
                 if (File.Exists(ArchivoLocal))
                 {
-                    string contenido = System.IO.File.ReadAllText(ArchivoLocal);
+                    string contenido = File.ReadAllText(ArchivoLocal);
                     l = clsHashColorOperations.GetListFromCSV(contenido) ?? l;
                 }
             }

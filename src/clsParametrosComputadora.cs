@@ -77,7 +77,7 @@ namespace libsarvmono
             if (!Int32.TryParse(strValor, out intValor))
             {
                 Console.WriteLine("Su opcion no es permitida!!");
-                return libsarvmono.clsParametrosComputadora.Set();
+                return Set();
 
             }
             p.TipoComputadora = intValor;
@@ -91,7 +91,7 @@ namespace libsarvmono
             if (!Int32.TryParse(strValor, out intValor))
             {
                 Console.WriteLine("Su opcion no es permitida!!");
-                return libsarvmono.clsParametrosComputadora.Set();
+                return Set();
 
             }
             p.IDPais = intValor;
@@ -106,7 +106,7 @@ namespace libsarvmono
                 if (!Int32.TryParse(strValor, out intValor))
                 {
                     Console.WriteLine("Su opcion no es permitida!!");
-                    return libsarvmono.clsParametrosComputadora.Set();
+                    return Set();
 
                 }
                 p.DiasMPG = intValor;
@@ -116,7 +116,7 @@ namespace libsarvmono
                 if (!Int32.TryParse(strValor, out intValor))
                 {
                     Console.WriteLine("Su opcion no es permitida!!");
-                    return libsarvmono.clsParametrosComputadora.Set();
+                    return Set();
 
                 }
                 p.DiasMP4 = intValor;
@@ -127,7 +127,7 @@ namespace libsarvmono
                 if (!Directory.Exists(strValor))
                 {
                     Console.WriteLine("Su opcion no es permitida!!");
-                    return libsarvmono.clsParametrosComputadora.Set();
+                    return Set();
 
                 }
                 p.DirGrabacion = strValor;
@@ -137,7 +137,7 @@ namespace libsarvmono
                 if (!Directory.Exists(strValor))
                 {
                     Console.WriteLine("Su opcion no es permitida!!");
-                    return libsarvmono.clsParametrosComputadora.Set();
+                    return Set();
 
                 }
                 p.DirMPG_1 = strValor;
@@ -160,7 +160,7 @@ namespace libsarvmono
                 if (!Directory.Exists(strValor))
                 {
                     Console.WriteLine("Su opcion no es permitida!!");
-                    return libsarvmono.clsParametrosComputadora.Set();
+                    return Set();
 
                 }
                 p.DirMP4_1 = strValor;
@@ -189,7 +189,7 @@ namespace libsarvmono
                     if (!Int32.TryParse(s, out intValor))
                     {
                         Console.WriteLine("Su opcion no es permitida!!");
-                        return libsarvmono.clsParametrosComputadora.Set();
+                        return Set();
 
                     }
                     p.lista_medios.Add(intValor);
@@ -206,7 +206,7 @@ namespace libsarvmono
                 if (!Int32.TryParse(strValor, out intValor))
                 {
                     Console.WriteLine("Su opcion no es permitida!!");
-                    return libsarvmono.clsParametrosComputadora.Set();
+                    return Set();
 
                 }
                 p.DiasMPG = intValor;
@@ -216,7 +216,7 @@ namespace libsarvmono
                 if (!Int32.TryParse(strValor, out intValor))
                 {
                     Console.WriteLine("Su opcion no es permitida!!");
-                    return libsarvmono.clsParametrosComputadora.Set();
+                    return Set();
 
                 }
                 p.DiasMP4 = intValor;
@@ -236,7 +236,7 @@ namespace libsarvmono
                 if (!Int32.TryParse(strValor, out intValor))
                 {
                     Console.WriteLine("Su opcion no es permitida!!");
-                    return libsarvmono.clsParametrosComputadora.Set();
+                    return Set();
 
                 }
                 p.DiasAnteriores = intValor;
@@ -251,8 +251,8 @@ namespace libsarvmono
             File.WriteAllText(ArchivoParamGenerales, strJSON2);
             // Start must run before CrearIDComputadora, so that paths are set and folders exist.
             // param is assigned after Start, which does not touch it.
-            libsarvmono.clsVariables.Start();
-            libsarvmono.clsVariables.param = p;
+            clsVariables.Start();
+            clsVariables.param = p;
             clsUtilidades.CrearIDComputadora();
             return p;
         }
@@ -270,7 +270,7 @@ namespace libsarvmono
             }
             else
             {
-                return libsarvmono.clsParametrosComputadora.Set();
+                return Set();
             }
 
         }

@@ -150,7 +150,7 @@ namespace libsarvmono
             // refreshed. A failed download throws out of Start, after all folders already exist.
             string paramsP = Path.Combine(strDirGeneral, "param_llaves.txt");
             if (!File.Exists(paramsP)) {
-                System.Console.WriteLine("Descargando Archivo de Llaves...");
+                Console.WriteLine("Descargando Archivo de Llaves...");
                 using (WebClient client = new WebClient())
                 {
                     string url = strServidorLlaves + "/config/param_llaves.txt";
