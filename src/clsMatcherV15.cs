@@ -62,19 +62,19 @@ namespace libsarvmono
             IDVersion = _IDVersion;
             lstV = _lstV;
 
-            // Counts the distinct quadrant IDs in the version, not frames per second. Dividing the
-            // entry count by it gives frames per quadrant.
-            int FPS = lstV.Select(o => o.ID).Distinct().Count();
+            // Counts the distinct quadrant IDs in the version. Dividing the entry count by it gives
+            // frames per quadrant.
+            int CantidadCuadrantes = lstV.Select(o => o.ID).Distinct().Count();
             if (lstV.Count == 0)
             {
                 Duracion = 30;
             }
             else
             {
-                // lstV.Count / FPS is integer division, done before the division by 29.97.
+                // lstV.Count / CantidadCuadrantes is integer division, done before the division by 29.97.
                 // Example: 4500 entries over 5 quadrants gives 900 frames, 900 / 29.97 = 30.03,
                 // and Ceiling makes it 31 seconds.
-                Duracion = (int)Math.Ceiling(lstV.Count / FPS / 29.97);
+                Duracion = (int)Math.Ceiling(lstV.Count / CantidadCuadrantes / 29.97);
             }
 
             // The sample frames are version frame indexes that each start a separate full search.
@@ -113,8 +113,8 @@ namespace libsarvmono
             }
             foreach (int Frame_iv in lstFramesIniciales)
             {
-                List<clsMonitoreo> linitiales = ProcesarMonitoreoTotal(CuadranteBase, SimilitudI, SimilitudG, IDRegistro, IDVersion, Frame_iv);
-                foreach (clsMonitoreo o in linitiales)
+                List<clsMonitoreo> lstIniciales = ProcesarMonitoreoTotal(CuadranteBase, SimilitudI, SimilitudG, IDRegistro, IDVersion, Frame_iv);
+                foreach (clsMonitoreo o in lstIniciales)
                 {
                     // Programme frame minus version sample frame: the programme frame where the
                     // spot's start would line up. Hits from different sample frames that agree
@@ -361,32 +361,32 @@ namespace libsarvmono
             {
                 // Throws when the version has no entry at FrameMuestra. The catch logs it and
                 // returns whatever was collected, possibly nothing.
-                clsHashColor hcq = lstV[FrameMuestra];
+                clsHashColor Muestra = lstV[FrameMuestra];
 
                 double Exacta = 0;
-                double COM = 0;
-                double COm = 0;
-                double COr = 0;
+                double red = 0;
+                double blue = 0;
+                double green = 0;
 
 
                 Int64 cant = lstP.Count();
                 for (int i = 0; i < cant; i++)
                 {
-                    Exacta = clsHashColor.Similarity(hcq, lstP[i]);
+                    Exacta = clsHashColor.Similarity(Muestra, lstP[i]);
                     // Channel closeness is 100 minus the absolute difference as a percentage of
                     // 255. Example: 200 vs 149 gives 100 - 20 = 80.
-                    COM = 100 - (Math.Abs(hcq.Red - lstP[i].Red) * 100d) / 255d;
-                    COm = 100 - (Math.Abs(hcq.Blue - lstP[i].Blue) * 100d) / 255d;
-                    COr = 100 - (Math.Abs(hcq.Green - lstP[i].Green) * 100d) / 255d;
+                    red = 100 - (Math.Abs(Muestra.Red - lstP[i].Red) * 100d) / 255d;
+                    blue = 100 - (Math.Abs(Muestra.Blue - lstP[i].Blue) * 100d) / 255d;
+                    green = 100 - (Math.Abs(Muestra.Green - lstP[i].Green) * 100d) / 255d;
                     clsTuple2 t = new clsTuple2();
                     t.Item1 = lstP[i].IDFrame;
                     // Integer division, so the time is truncated to whole seconds at 30 frames per
                     // second.
                     t.Item2 = TimeSpan.FromSeconds(lstP[i].IDFrame / 30);
                     t.Item3 = Exacta;
-                    t.Item4 = COM;
-                    t.Item5 = COm;
-                    t.Item6 = COr;
+                    t.Item4 = red;
+                    t.Item5 = blue;
+                    t.Item6 = green;
                     Resultados.Add(t);
                 }
 
@@ -515,7 +515,7 @@ namespace libsarvmono
                 // threshold.
                 bool Veredicto = (Exacto > Similitud & ExactoRojo > Similitud & ExactoAzul > Similitud & ExactoVerde > Similitud);
                 int count = 0;
-                string an = string.Empty;
+                string AnalisisSegundos = string.Empty;
 
                 double sumasegundo = lst[0].Item3;
                 Int64 lstAnalisisCounts = lst.Count;
@@ -530,7 +530,7 @@ namespace libsarvmono
                     {
 
 
-                        an = an + count + ":" + (int)(sumasegundo / 30) + @";";
+                        AnalisisSegundos = AnalisisSegundos + count + ":" + (int)(sumasegundo / 30) + @";";
                         count = count + 1;
                         sumasegundo = 0;
                     }
@@ -546,7 +546,7 @@ namespace libsarvmono
                 cv.Item4 = ExactoAzul;
                 cv.Item5 = ExactoVerde;
                 cv.Item6 = Veredicto;
-                cv.Item7 = an;
+                cv.Item7 = AnalisisSegundos;
                 return cv;
             }
             catch (Exception)
@@ -564,11 +564,11 @@ namespace libsarvmono
         {
             List<clsTuple1> lst = new List<clsTuple1>();
             List<clsHashColor> lstPCortada = new List<clsHashColor>();
-            double R = 0;
-            double S = 0;
-            double T = 0;
-            double U = 0;
-            bool W = false;
+            double sim = 0;
+            double red = 0;
+            double blue = 0;
+            double green = 0;
+            bool Veredicto = false;
             clsHashColor cargada;
             clsHashColor proveniente;
             for (int i = 0; i < Cuenta_HuellasV; i++)
@@ -596,21 +596,22 @@ namespace libsarvmono
                 cargada = lstVCortada[i];          //conforme la versión
                 proveniente = lstPCortada[i];   //conforme la programación
 
-                R = clsHashColor.Similarity(cargada, proveniente);
-                S = 100 - (Math.Abs(cargada.Red - proveniente.Red) * 100d) / 255d;
-                T = 100 - (Math.Abs(cargada.Blue - proveniente.Blue) * 100d) / 255d;
-                U = 100 - (Math.Abs(cargada.Green - proveniente.Green) * 100d) / 255d;
+                sim = clsHashColor.Similarity(cargada, proveniente);
+                red = 100 - (Math.Abs(cargada.Red - proveniente.Red) * 100d) / 255d;
+                blue = 100 - (Math.Abs(cargada.Blue - proveniente.Blue) * 100d) / 255d;
+                green = 100 - (Math.Abs(cargada.Green - proveniente.Green) * 100d) / 255d;
 
-                // W needs the exact score and every channel above Similitud, frame by frame.
-                W = (R > Similitud) & (S > Similitud) & (T > Similitud) & (U > Similitud);
+                // Veredicto needs the exact score and every channel above Similitud, frame by
+                // frame.
+                Veredicto = (sim > Similitud) & (red > Similitud) & (blue > Similitud) & (green > Similitud);
                 clsTuple1 tp = new clsTuple1();
                 tp.Item1 = lstPCortada[i].IDFrame;
                 tp.Item2 = lstVCortada[i].IDFrame;
-                tp.Item3 = R;
-                tp.Item4 = S;
-                tp.Item5 = T;
-                tp.Item6 = U;
-                tp.Item7 = W;
+                tp.Item3 = sim;
+                tp.Item4 = red;
+                tp.Item5 = blue;
+                tp.Item6 = green;
+                tp.Item7 = Veredicto;
                 lst.Add(tp);
             }
             return lst;

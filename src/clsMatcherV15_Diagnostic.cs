@@ -13,7 +13,7 @@ namespace libsarvmono
     /// </summary>
     public class clsMatcherV15_Diagnostic
     {
-        //Inicializakcion de listas de trabajo
+        //Inicializacion de listas de trabajo
         List<int> lstCuadrantes = new List<int>();
         List<clsHashColor> lstP = null;
         List<clsHashColor> lstV = null;
@@ -65,7 +65,7 @@ namespace libsarvmono
 
             IDVersion = _IDVersion;
             lstV = _lstV;
-            int conteoVersiones = lstV.Select(o => o.ID).Distinct().Count();
+            int CantidadCuadrantes = lstV.Select(o => o.ID).Distinct().Count();
             if (lstV.Count == 0)
             {
                 Duracion = 30;
@@ -74,9 +74,9 @@ namespace libsarvmono
             {
                 // Integer division runs first, then division by 29.970 fps, then rounding up.
                 // Example: 4500 fingerprints over 5 distinct IDs gives 900 frames, 900 / 29.970 =
-                // 30.03, so Duracion is 31. The Count == 0 branch above keeps conteoVersiones from
-                // being zero here.
-                Duracion = Convert.ToInt32(Math.Ceiling(lstV.Count / conteoVersiones / 29.970));
+                // 30.03, so Duracion is 31. The Count == 0 branch above keeps CantidadCuadrantes
+                // from being zero here.
+                Duracion = Convert.ToInt32(Math.Ceiling(lstV.Count / CantidadCuadrantes / 29.970));
             }
             // Duracion picks three version frames to use as search anchors. Each anchor runs a
             // separate search, so a match is still found when one anchor frame is unlike the
@@ -177,19 +177,19 @@ namespace libsarvmono
             {
                 foreach (int IDFrame in ids)
                 {
-                    List<clsMonitoreo> lstMonitoreo = ListaFinal.Where(o => o.FrameVI == frame_iv & o.IDFrame == IDFrame).ToList();
-                    if (lstMonitoreo.Count > 0)
+                    List<clsMonitoreo> lstFrame = ListaFinal.Where(o => o.FrameVI == frame_iv & o.IDFrame == IDFrame).ToList();
+                    if (lstFrame.Count > 0)
                     {
                         clsItemI oItemI = new clsItemI();
                         oItemI.Item1 = IDFrame;
                         // Counts the quadrant results above 75 for this start and anchor. This
                         // count is later stored as Cuadrante in the merged record.
-                        oItemI.Item2 = lstMonitoreo.Where(o => o.Similitud > 75.00).Count();
-                        oItemI.Item3 = lstMonitoreo.Average(o => o.Similitud);
-                        oItemI.Item4 = lstMonitoreo.Average(o => o.Red);
-                        oItemI.Item5 = lstMonitoreo.Average(o => o.Blue);
-                        oItemI.Item6 = lstMonitoreo.Average(o => o.Green);
-                        oItemI.Item7 = Convert.ToInt32(lstMonitoreo[0].IDentificador);
+                        oItemI.Item2 = lstFrame.Where(o => o.Similitud > 75.00).Count();
+                        oItemI.Item3 = lstFrame.Average(o => o.Similitud);
+                        oItemI.Item4 = lstFrame.Average(o => o.Red);
+                        oItemI.Item5 = lstFrame.Average(o => o.Blue);
+                        oItemI.Item6 = lstFrame.Average(o => o.Green);
+                        oItemI.Item7 = Convert.ToInt32(lstFrame[0].IDentificador);
                         lstItemI.Add(oItemI);
                     }
                 }
@@ -253,7 +253,7 @@ namespace libsarvmono
                 // entry is skipped and not counted in conteo.
                 string[] lst = m.AnalisisSegundos.Split(';');
                 int conteo = Math.Max(1, lst.Length - 1);
-                int malos = 0;
+                int sucesos = 0;
                 foreach (string s in lst)
                 {
                     if (s.Length == 0) { continue; }
@@ -261,12 +261,12 @@ namespace libsarvmono
                     double sim = double.Parse(dat[1]);
                     if (sim > SimilitudG)
                     {
-                        malos++;
+                        sucesos++;
                     }
                 }
                 // Percentage of per-second entries above SimilitudG. Example: "0:85;1:70;" gives 2
                 // seconds and 1 above 80, so 50.
-                m.Similitud2 = malos * 100.0 / conteo;
+                m.Similitud2 = sucesos * 100.0 / conteo;
                 // Rounds to two decimals by formatting with N2 and parsing back.
                 m.Similitud2 = double.Parse(m.Similitud2.ToString("N2"));
             }
@@ -340,8 +340,8 @@ namespace libsarvmono
         /// <summary>
         /// Metodo que busca candidatos en duplas para el cuadrante general
         /// </summary>
-        /// <param name="HuellasP"></param> El Primer Hasco
-        /// <param name="HuellasV"></param> El Mejorcito
+        /// <param name="HuellasP"></param> Las huellas de la programacion
+        /// <param name="HuellasV"></param> Las huellas de la version
         /// <param name="SimilitudI"></param> La similitud inicial
         /// <param name="SimilitudG"></param> La Similitud General
         /// <param name="Cuadrante"></param> El cuadrante de referencia. 0 es el generico
@@ -415,7 +415,7 @@ namespace libsarvmono
             {
                 // If FrameMuestra is outside lstV, the catch below logs it and an empty list is
                 // returned.
-                clsHashColor A = lstV[FrameMuestra];
+                clsHashColor Muestra = lstV[FrameMuestra];
                 double sim = 0;
                 double red = 0;
                 double blue = 0;
@@ -423,13 +423,13 @@ namespace libsarvmono
                 var cuenta = lstP.Count();
                 for (int i = 0; i < cuenta; i++)
                 {
-                    sim = clsHashColor.Similarity(A, lstP[i]);
+                    sim = clsHashColor.Similarity(Muestra, lstP[i]);
 
                     // Channel score as a percent. Example: a difference of 51 gives 100 -
                     // 51*100/255 = 80.
-                    red = 100.00 - Math.Abs(A.Red - lstP[i].Red) * 100.0 / 255.0;
-                    blue = 100.00 - Math.Abs(A.Blue - lstP[i].Blue) * 100.0 / 255.0;
-                    green = 100.00 - Math.Abs(A.Green - lstP[i].Green) * 100.0 / 255.0;
+                    red = 100.00 - Math.Abs(Muestra.Red - lstP[i].Red) * 100.0 / 255.0;
+                    blue = 100.00 - Math.Abs(Muestra.Blue - lstP[i].Blue) * 100.0 / 255.0;
+                    green = 100.00 - Math.Abs(Muestra.Green - lstP[i].Green) * 100.0 / 255.0;
 
                     clsTuple2 oPropuesta = new clsTuple2();
                     oPropuesta.Item1 = lstP[i].IDFrame;
@@ -616,10 +616,10 @@ namespace libsarvmono
                 double red = lstTodos.Average(o => o.Item4);
                 double blue = lstTodos.Average(o => o.Item5);
                 double green = lstTodos.Average(o => o.Item6);
-                bool IsTrue = (similitud > Similitud & red > Similitud & blue > Similitud & green > Similitud);
+                bool Veredicto = (similitud > Similitud & red > Similitud & blue > Similitud & green > Similitud);
 
                 int cuantos = 0;
-                string segundos = string.Empty;
+                string AnalisisSegundos = string.Empty;
                 double Suma = lstTodos[0].Item3;
                 long Count = lstTodos.Count;
                 // Every 30 frames, one "second:average;" entry is written and the sum is reset.
@@ -630,7 +630,7 @@ namespace libsarvmono
                     if (i % 30 == 0)
                     {
                         // The average is truncated to an int in the text.
-                        segundos += string.Format("{0}:{1};", cuantos, (int)(Suma / 30));
+                        AnalisisSegundos += string.Format("{0}:{1};", cuantos, (int)(Suma / 30));
                         cuantos++;
                         Suma = 0;
                     }
@@ -644,8 +644,8 @@ namespace libsarvmono
                 oTupla.Item3 = red;
                 oTupla.Item4 = blue;
                 oTupla.Item5 = green;
-                oTupla.Item6 = IsTrue;
-                oTupla.Item7 = segundos;
+                oTupla.Item6 = Veredicto;
+                oTupla.Item7 = AnalisisSegundos;
                 return oTupla;
             }
             catch (Exception)
@@ -678,7 +678,7 @@ namespace libsarvmono
                     int DistanciaEsperada = lstSorted[i + 1].IDFrame - FramesDuracion - 30;
                     if (lstSorted[i].IDFrame > DistanciaEsperada)
                     {
-                        // se haec la supresion
+                        // se hace la supresion
                         if (lstSorted[i].Similitud > lstSorted[i + 1].Similitud)
                         {
                             // Removal works on the caller's list, while indexes follow the sorted
@@ -777,7 +777,7 @@ namespace libsarvmono
             double red = 0;
             double blue = 0;
             double green = 0;
-            bool IsTrue = false;
+            bool Veredicto = false;
             for (int i = 0; i < cuenta_lista; i++)
             {
                 // The recording frame aligned with version position i is found at key i +
@@ -794,7 +794,7 @@ namespace libsarvmono
                 red = 100.00 - Math.Abs(lstV[i].Red - lstDiccionarioAnteriorResult[i].Red) * 100.0 / 255.0;
                 blue = 100.00 - Math.Abs(lstV[i].Blue - lstDiccionarioAnteriorResult[i].Blue) * 100.0 / 255.0;
                 green = 100.00 - Math.Abs(lstV[i].Green - lstDiccionarioAnteriorResult[i].Green) * 100.0 / 255.0;
-                IsTrue = (sim > Similitud & red > Similitud & blue > Similitud & green > Similitud);
+                Veredicto = (sim > Similitud & red > Similitud & blue > Similitud & green > Similitud);
                 clsTuple1 oTupla = new clsTuple1();
                 oTupla.Item1 = lstDiccionarioAnteriorResult[i].IDFrame;
                 oTupla.Item2 = lstV[i].IDFrame;
@@ -802,7 +802,7 @@ namespace libsarvmono
                 oTupla.Item4 = red;
                 oTupla.Item5 = blue;
                 oTupla.Item6 = green;
-                oTupla.Item7 = IsTrue;
+                oTupla.Item7 = Veredicto;
                 lstRetorno.Add(oTupla);
             }
 
@@ -825,7 +825,7 @@ namespace libsarvmono
                 {
                     if (Math.Abs(Convert.ToDouble(lista[i].IDentificador) - Convert.ToDouble(lista[i - 1].IDentificador)) < Duracion * 30)// si la distancia entre los dos es la de la duracion
                     {
-                        //Repetidux
+                        //Repetido
                         if (lista[i].Similitud > lista[i - 1].Similitud)// El actual es mejor
                         {
                             lista.Remove(lista[i - 1]);

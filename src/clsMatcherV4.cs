@@ -278,8 +278,8 @@ namespace libsarvmono
     {
       try
       {
-        double AuxMax = 0;
-        string StreamStrak = string.Empty;
+        double Suma = 0;
+        string AnalisisSegundos = string.Empty;
         List<Tuple<int, int, double, double, double, double, bool>> lstGrupo = get_GrupoALL(IDFrameInicial, Similitud, lstP, lstV);
         double hashsim = lstGrupo.Average(o => o.Item3);// pasa la prueba si el promedio general es mayor a Similitud.
         double redsim = lstGrupo.Average(o => o.Item4);
@@ -296,15 +296,15 @@ namespace libsarvmono
           // second is never emitted.
           if (i > 0 & i % 30 == 0)
           {
-            StreamStrak += Segundo + ":" + (AuxMax / 30).ToString("N0") + ";";
+            AnalisisSegundos += Segundo + ":" + (Suma / 30).ToString("N0") + ";";
             Segundo++;
-            AuxMax = 0;
+            Suma = 0;
           }
-          AuxMax += lstGrupo[i].Item3;
+          Suma += lstGrupo[i].Item3;
         }
         return Tuple.Create(IDFrameInicial, hashsim, redsim, bluesim, greensim,
           Paso,
-          StreamStrak);
+          AnalisisSegundos);
       }
       catch (Exception)
       {
@@ -555,7 +555,7 @@ namespace libsarvmono
     public int FrameVI { get; set; }
     public double Similitud2 { get; set; }
     /// <summary>
-    /// Variable Transicitoria
+    /// Variable Transitoria
     /// </summary>
     public int Grupo { get; set; }
   }

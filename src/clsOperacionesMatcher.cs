@@ -46,14 +46,14 @@ namespace libsarvmono
             // Each pending version runs on its own matcher instance, so matcher state is never
             // shared across threads; only the result list is shared, and it is written only under
             // the lock below.
-            Parallel.ForEach(listaVersionesBuscar, p => {
+            Parallel.ForEach(listaVersionesBuscar, IDVersion => {
                 clsMatcherV15 v15 = new clsMatcherV15(IDRegistro, 80, 80, 75);
 
                 // A version whose fingerprint file is missing or unreadable still yields a list,
                 // possibly empty, and is passed to the matcher as is.
-                List<clsHashColor> lista_huellasVersion = get_HuellasVersion(g.IDPais, p, strDirHuellasVersiones);
+                List<clsHashColor> lista_huellasVersion = get_HuellasVersion(g.IDPais, IDVersion, strDirHuellasVersiones);
 
-                v15.SetHuellasVersion(p, lista_huellasVersion);
+                v15.SetHuellasVersion(IDVersion, lista_huellasVersion);
                 v15.SetHuellasProgramacion(lista_huellasP);
                 v15.get_Monitoreo();
                 if (v15.lstMonitoreo.Count > 0)

@@ -118,10 +118,10 @@ namespace libsarvmono
            
             using (System.Net.WebClient client = new System.Net.WebClient())
             {           
-                string paramsP = clsVariables.strServidorLlaves + "/config/param_llaves.txt";     
+                string url = clsVariables.strServidorLlaves + "/config/param_llaves.txt";     
                 // The file is downloaded before the existing one is deleted, so a failed download
                 // leaves the old parameter file in place.
-                byte[] llaves = client.DownloadData(paramsP);
+                byte[] llaves = client.DownloadData(url);
                 if (File.Exists(clsVariables.strArchivoParametros))
                 {
                     File.Delete(clsVariables.strArchivoParametros);

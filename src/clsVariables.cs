@@ -148,13 +148,13 @@ namespace libsarvmono
 
             // The keys file is downloaded only when it is absent, so an existing copy is never
             // refreshed. A failed download throws out of Start, after all folders already exist.
-            string paramsP = Path.Combine(strDirGeneral, "param_llaves.txt");
-            if (!File.Exists(paramsP)) {
+            string ArchivoLlaves = Path.Combine(strDirGeneral, "param_llaves.txt");
+            if (!File.Exists(ArchivoLlaves)) {
                 Console.WriteLine("Descargando Archivo de Llaves...");
                 using (WebClient client = new WebClient())
                 {
                     string url = strServidorLlaves + "/config/param_llaves.txt";
-                    client.DownloadFile(url, paramsP);   
+                    client.DownloadFile(url, ArchivoLlaves);   
                 }
                
             }
