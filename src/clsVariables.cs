@@ -105,7 +105,7 @@ namespace libsarvmono
             // jar argument starts with a space so it can be appended straight after the java
             // executable name.
             strDirSoftware = @"/home/sarv/server-sarv-deploy";
-            strArchivoJava1230 = " -jar \"" + "/home/sarv/server-sarv-deploy"  + "/java/Matcher.jar\"";
+            strArchivoJava1230 = " -jar \"" + strDirSoftware + "/java/Matcher.jar\"";
             //Validar si estoy en LINUX
             string OS = Environment.OSVersion.ToString();
             // Environment.OSVersion on Windows reads like "Microsoft Windows NT ...", so a
